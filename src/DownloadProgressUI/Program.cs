@@ -1,0 +1,260 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+namespace AutoUpdatePlugin
+{
+    internal class Program
+    {
+        public static class KnownFolder
+        {
+            public static readonly Guid Downloads = new Guid("374DE290-123F-4565-9164-39C4925E467B");
+        }
+
+        public enum PluginType
+        {
+            Revit = 0,
+            Naviswork = 1,
+            AutoCAD = 2
+        }
+
+        private static string assemblyPath;
+
+        private static int progressPercentage;
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        private static extern int SHGetKnownFolderPath([MarshalAs(UnmanagedType.LPStruct)] Guid rfid, uint dwFlags, IntPtr hToken, out string pszPath);
+
+        private static void Main(string[] args)
+        {
+            UriBuilder uriBuilder = new UriBuilder(Assembly.GetExecutingAssembly().CodeBase);
+            assemblyPath = Uri.UnescapeDataString(uriBuilder.Path);
+            assemblyPath = Path.GetDirectoryName(assemblyPath);
+            Program program = new Program();
+            string fileName = args[0];
+            program.Run(fileName);
+        }
+
+        public void Run(string fileName)
+        {
+            SHGetKnownFolderPath(KnownFolder.Downloads, 0u, IntPtr.Zero, out var pszPath);
+            string downloadLink = fileName;
+            string text = pszPath + "\\" + Path.GetFileName(fileName);
+            using (WebClient webClient = new WebClient())
+            {
+                using (AutoResetEvent completedSignal = new AutoResetEvent(initialState: false))
+                {
+                    webClient.DownloadFileCompleted += delegate (object s, AsyncCompletedEventArgs e)
+                    {
+                        try { File.WriteAllText(assemblyPath + "\\downloadprogress.txt", "100"); } catch { progressPercentage = 0; }
+                        progressPercentage = 0;
+
+                        string path = ((WebClient)s).QueryString["filePath"];
+                        RunInstaller(path);
+                        completedSignal.Set();
+                    };
+
+                    File.WriteAllText(assemblyPath + "\\downloadprogress.txt", "");
+
+                    webClient.QueryString.Add("filePath", text);
+                    webClient.DownloadProgressChanged += Client_DownloadProgressChanged;
+                    webClient.DownloadFileAsync(new Uri(downloadLink), text);
+                    completedSignal.WaitOne();
+                }
+            }
+        }
+
+        private void Client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+        {
+            if (progressPercentage != e.ProgressPercentage && e.ProgressPercentage % 10 == 0)
+            {
+                try
+                {
+                    progressPercentage = e.ProgressPercentage;
+                    File.WriteAllText(assemblyPath + "\\downloadprogress.txt", e.ProgressPercentage.ToString());
+                }
+                catch
+                {
+                    progressPercentage = e.ProgressPercentage;
+                }
+            }
+            progressPercentage = e.ProgressPercentage;
+        }
+
+        public bool ConfirmPluginAutoUpdate(PluginType pluginType)
+        {
+            bool result = false;
+            frmMessageBox frmMessageBox = new frmMessageBox();
+
+            switch (pluginType)
+            {
+                case PluginType.Naviswork:
+                    frmMessageBox.setHeaderText("Setup - Seldedex Navisworks Plugin");
+                    frmMessageBox.setLabelText("Are you sure you want to update Seldedex Navisworks Plugin and all of its components?");
+                    break;
+                case PluginType.Revit:
+                    frmMessageBox.setHeaderText("Setup - Seldedex Revit Plugin");
+                    frmMessageBox.setLabelText("Are you sure you want to update Seldedex Revit Plugin and all of its components?");
+                    break;
+                case PluginType.AutoCAD:
+                    frmMessageBox.setHeaderText("Setup - Seldedex AutoCAD Plugin");
+                    frmMessageBox.setLabelText("Are you sure you want to update Seldedex AutoCAD Plugin and all of its components?");
+                    break;
+            }
+            frmMessageBox.Activate();
+            if (frmMessageBox.ShowDialog() == DialogResult.Yes)
+            {
+                result = true;
+            }
+            return result;
+        }
+
+        public void RunInstaller(string pathName)
+        {
+            if (pathName.Contains("Revit"))
+            {
+                bool flag = false;
+                if (IsRevitRunning())
+                {
+                    flag = true;
+                    Process.Start(pathName);
+                    DateTime now = DateTime.Now;
+                    TimeSpan t = TimeSpan.FromMinutes(5.0);
+                    do
+                    {
+                        if (DateTime.Now - now > t)
+                        {
+                            flag = true;
+                            break;
+                        }
+                        flag = false;
+                        Task.Delay(1000).Wait();
+                    }
+                    while (IsRevitRunning());
+                }
+                if (!flag && ConfirmPluginAutoUpdate(PluginType.Revit))
+                {
+                    Task.Delay(4000).Wait();
+                    Process.Start(pathName);
+                }
+            }
+            else if (pathName.Contains("Navisworks"))
+            {
+                bool flag2 = false;
+                if (IsNavisworksRunning())
+                {
+                    flag2 = true;
+                    Process.Start(pathName);
+                    DateTime now2 = DateTime.Now;
+                    TimeSpan t2 = TimeSpan.FromMinutes(5.0);
+                    do
+                    {
+                        if (DateTime.Now - now2 > t2)
+                        {
+                            flag2 = true;
+                            break;
+                        }
+                        flag2 = false;
+                        Task.Delay(1000).Wait();
+                    }
+                    while (IsNavisworksRunning());
+                }
+                if (!flag2 && ConfirmPluginAutoUpdate(PluginType.Naviswork))
+                {
+                    Task.Delay(4000).Wait();
+                    Process.Start(pathName);
+                }
+            }
+            else
+            {
+                if (!pathName.Contains("AutoCAD"))
+                {
+                    return;
+                }
+                bool flag3 = IsAutoCADRunning();
+                if (flag3)
+                {
+                    DateTime now3 = DateTime.Now;
+                    TimeSpan t3 = TimeSpan.FromMinutes(5.0);
+                    do
+                    {
+                        flag3 = IsAutoCADRunning();
+                        if (flag3)
+                        {
+                            Task.Delay(1000).Wait();
+                            if (DateTime.Now - now3 > t3)
+                            {
+                                break;
+                            }
+                        }
+                    }
+                    while (flag3);
+                }
+                if (!flag3 && ConfirmPluginAutoUpdate(PluginType.AutoCAD))
+                {
+                    Task.Delay(4000).Wait();
+                    Process.Start(pathName);
+                }
+            }
+        }
+
+        public static bool IsAutoCADRunning()
+        {
+            string processName = "acad";
+            bool result = false;
+            if (IsProcessRunning(processName))
+            {
+                result = true;
+            }
+            else
+            {
+                result = false;
+            }
+            return result;
+        }
+
+        public static bool IsRevitRunning()
+        {
+            string processName = "Revit";
+            bool result = false;
+            if (IsProcessRunning(processName))
+            {
+                result = true;
+            }
+            else
+            {
+                result = false;
+            }
+            return result;
+        }
+
+        public static bool IsNavisworksRunning()
+        {
+            string processName = "Roamer";
+            bool result = false;
+            Process[] processes = Process.GetProcessesByName(processName);
+            string mainWindowTitle = processes.Length > 0 ? processes[0].MainWindowTitle : string.Empty;
+            if (IsProcessRunning(processName) && mainWindowTitle.Contains("Navisworks Manage"))
+            {
+                result = true;
+            }
+            else
+            {
+                result = false;
+            }
+            return result;
+        }
+
+        public static bool IsProcessRunning(string processName)
+        {
+            return Process.GetProcessesByName(processName).Length > 0;
+        }
+    }
+}
