@@ -46,14 +46,14 @@ namespace AutoUpdatePlugin
         {
             SHGetKnownFolderPath(KnownFolder.Downloads, 0u, IntPtr.Zero, out var pszPath);
             string downloadLink = fileName;
-            string text = pszPath + "\\" + Path.GetFileName(fileName);
+            string text = Path.Combine(pszPath, Path.GetFileName(fileName));
             using (WebClient webClient = new WebClient())
             {
                 using (AutoResetEvent completedSignal = new AutoResetEvent(initialState: false))
                 {
                     webClient.DownloadFileCompleted += delegate (object s, AsyncCompletedEventArgs e)
                     {
-                        try { File.WriteAllText(assemblyPath + "\\downloadprogress.txt", "100"); } catch { progressPercentage = 0; }
+                        try { File.WriteAllText(Path.Combine(assemblyPath, "downloadprogress.txt"), "100"); } catch { progressPercentage = 0; }
                         progressPercentage = 0;
 
                         string path = ((WebClient)s).QueryString["filePath"];
@@ -61,7 +61,7 @@ namespace AutoUpdatePlugin
                         completedSignal.Set();
                     };
 
-                    File.WriteAllText(assemblyPath + "\\downloadprogress.txt", "");
+                    File.WriteAllText(Path.Combine(assemblyPath, "downloadprogress.txt"), "");
 
                     webClient.QueryString.Add("filePath", text);
                     webClient.DownloadProgressChanged += Client_DownloadProgressChanged;
@@ -78,7 +78,7 @@ namespace AutoUpdatePlugin
                 try
                 {
                     progressPercentage = e.ProgressPercentage;
-                    File.WriteAllText(assemblyPath + "\\downloadprogress.txt", e.ProgressPercentage.ToString());
+                    File.WriteAllText(Path.Combine(assemblyPath, "downloadprogress.txt"), e.ProgressPercentage.ToString());
                 }
                 catch
                 {
