@@ -57,7 +57,10 @@ namespace AutoUpdatePlugin
                         progressPercentage = 0;
 
                         string path = ((WebClient)s).QueryString["filePath"];
-                        RunInstaller(path);
+                        if (e.Error == null && !e.Cancelled)
+                        {
+                            RunInstaller(path);
+                        }
                         completedSignal.Set();
                     };
 
@@ -124,7 +127,6 @@ namespace AutoUpdatePlugin
                 if (IsRevitRunning())
                 {
                     flag = true;
-                    Process.Start(pathName);
                     DateTime now = DateTime.Now;
                     TimeSpan t = TimeSpan.FromMinutes(5.0);
                     do
@@ -151,7 +153,6 @@ namespace AutoUpdatePlugin
                 if (IsNavisworksRunning())
                 {
                     flag2 = true;
-                    Process.Start(pathName);
                     DateTime now2 = DateTime.Now;
                     TimeSpan t2 = TimeSpan.FromMinutes(5.0);
                     do

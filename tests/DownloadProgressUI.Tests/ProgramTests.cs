@@ -29,6 +29,21 @@ public class ProgramTests : IDisposable
         string progress = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Program).Assembly.CodeBase).LocalPath), "downloadprogress.txt");
         File.Delete(progress);
         byte[] setup = Enumerable.Range(0, 200000).Select(i => (byte)i).ToArray();
+
+        Assert.True(RunMain("Other.exe", 200, setup), "the download did not end, or a dialog opened");
+        Assert.Equal(setup, File.ReadAllBytes(Path.Combine(home, "Downloads", "Other.exe")));
+        Assert.Equal("100", File.ReadAllText(progress));
+    }
+
+    [Fact]
+    public void FailedDownloadDoesNotAskToStartTheSetup()
+    {
+        Assert.True(RunMain("SeldedexAutoCADSetup.exe", 404, new byte[0]), "a dialog opened for a setup that was not downloaded");
+    }
+
+    // Serves the setup once from 127.0.0.1 and runs Main on its URL; false if Main did not end.
+    private static bool RunMain(string name, int status, byte[] setup)
+    {
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -39,18 +54,15 @@ public class ProgramTests : IDisposable
             listener.Start();
             listener.GetContextAsync().ContinueWith(t =>
             {
+                t.Result.Response.StatusCode = status;
                 t.Result.Response.ContentLength64 = setup.Length;
                 t.Result.Response.OutputStream.Write(setup, 0, setup.Length);
                 t.Result.Response.Close();
             });
 
             MethodInfo main = typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            Task run = Task.Run(() => main.Invoke(null, new object[] { new[] { $"http://127.0.0.1:{port}/Other.exe" } }));
-            Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "the download did not end, or a dialog opened");
+            return Task.Run(() => main.Invoke(null, new object[] { new[] { $"http://127.0.0.1:{port}/{name}" } })).Wait(TimeSpan.FromSeconds(30));
         }
-
-        Assert.Equal(setup, File.ReadAllBytes(Path.Combine(home, "Downloads", "Other.exe")));
-        Assert.Equal("100", File.ReadAllText(progress));
     }
 
     [Theory]
@@ -58,7 +70,7 @@ public class ProgramTests : IDisposable
     [InlineData("btnClose", false)]
     public void AsksBeforeStartingTheSetup(string answer, bool started)
     {
-        string setup = WriteSetup();
+        string setup = WriteSetup("AutoCAD");
         Form dialog = RunInstallerAnswering(setup, answer, () => { });
 
         Assert.Equal("Setup - Seldedex AutoCAD Plugin", dialog.Text);
@@ -66,22 +78,25 @@ public class ProgramTests : IDisposable
         Assert.Equal(started, SpinWait.SpinUntil(() => File.Exists(setup + ".ran"), 3000));
     }
 
-    [Fact]
-    public void WaitsForAutoCADToCloseBeforeAsking()
+    [Theory]
+    [InlineData("acad", "AutoCAD")]
+    [InlineData("Revit", "Revit")]
+    public void WaitsForTheHostToCloseBeforeAskingOrStarting(string hostName, string plugin)
     {
-        string acad = Path.Combine(home, "acad");
-        File.Copy("/bin/sleep", acad);
-        using (Process host = Process.Start(acad, "3"))
+        string hostPath = Path.Combine(home, hostName);
+        File.Copy("/bin/sleep", hostPath);
+        string setup = WriteSetup(plugin);
+        using (Process host = Process.Start(hostPath, "3"))
         {
-            bool closedWhenAsked = false;
-            RunInstallerAnswering(WriteSetup(), "btnClose", () => closedWhenAsked = host.HasExited);
-            Assert.True(closedWhenAsked);
+            bool closedAndNotStartedWhenAsked = false;
+            RunInstallerAnswering(setup, "btnClose", () => closedAndNotStartedWhenAsked = host.HasExited && !File.Exists(setup + ".ran"));
+            Assert.True(closedAndNotStartedWhenAsked);
         }
     }
 
-    private string WriteSetup()
+    private string WriteSetup(string plugin)
     {
-        string setup = Path.Combine(home, "SeldedexAutoCADSetup.sh");
+        string setup = Path.Combine(home, $"Seldedex{plugin}Setup.sh");
         File.WriteAllText(setup, "#!/bin/sh\ntouch \"$0.ran\"\n");
         Process.Start("chmod", $"+x \"{setup}\"").WaitForExit();
         return setup;
