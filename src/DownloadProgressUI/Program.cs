@@ -38,15 +38,13 @@ namespace AutoUpdatePlugin
             assemblyPath = Uri.UnescapeDataString(uriBuilder.Path);
             assemblyPath = Path.GetDirectoryName(assemblyPath);
             Program program = new Program();
-            string fileName = args[0];
-            program.Run(fileName);
+            program.Run(args[0]);
         }
 
-        public void Run(string fileName)
+        public void Run(string downloadLink)
         {
-            SHGetKnownFolderPath(KnownFolder.Downloads, 0u, IntPtr.Zero, out var pszPath);
-            string downloadLink = fileName;
-            string text = Path.Combine(pszPath, Path.GetFileName(fileName));
+            SHGetKnownFolderPath(KnownFolder.Downloads, 0u, IntPtr.Zero, out var downloadsPath);
+            string filePath = Path.Combine(downloadsPath, Path.GetFileName(downloadLink));
             using (WebClient webClient = new WebClient())
             {
                 using (AutoResetEvent completedSignal = new AutoResetEvent(initialState: false))
@@ -66,9 +64,9 @@ namespace AutoUpdatePlugin
 
                     File.WriteAllText(Path.Combine(assemblyPath, "downloadprogress.txt"), "");
 
-                    webClient.QueryString.Add("filePath", text);
+                    webClient.QueryString.Add("filePath", filePath);
                     webClient.DownloadProgressChanged += Client_DownloadProgressChanged;
-                    webClient.DownloadFileAsync(new Uri(downloadLink), text);
+                    webClient.DownloadFileAsync(new Uri(downloadLink), filePath);
                     completedSignal.WaitOne();
                 }
             }
