@@ -121,25 +121,25 @@ namespace AutoUpdatePlugin
         {
             if (pathName.Contains("Revit"))
             {
-                bool flag = false;
+                bool revitRunning = false;
                 if (IsRevitRunning())
                 {
-                    flag = true;
-                    DateTime now = DateTime.Now;
-                    TimeSpan t = TimeSpan.FromMinutes(5.0);
+                    revitRunning = true;
+                    DateTime waitStart = DateTime.Now;
+                    TimeSpan maxWait = TimeSpan.FromMinutes(5.0);
                     do
                     {
-                        if (DateTime.Now - now > t)
+                        if (DateTime.Now - waitStart > maxWait)
                         {
-                            flag = true;
+                            revitRunning = true;
                             break;
                         }
-                        flag = false;
+                        revitRunning = false;
                         Task.Delay(1000).Wait();
                     }
                     while (IsRevitRunning());
                 }
-                if (!flag && ConfirmPluginAutoUpdate(PluginType.Revit))
+                if (!revitRunning && ConfirmPluginAutoUpdate(PluginType.Revit))
                 {
                     Task.Delay(4000).Wait();
                     Process.Start(pathName);
@@ -147,25 +147,25 @@ namespace AutoUpdatePlugin
             }
             else if (pathName.Contains("Navisworks"))
             {
-                bool flag2 = false;
+                bool navisworksRunning = false;
                 if (IsNavisworksRunning())
                 {
-                    flag2 = true;
-                    DateTime now2 = DateTime.Now;
-                    TimeSpan t2 = TimeSpan.FromMinutes(5.0);
+                    navisworksRunning = true;
+                    DateTime waitStart = DateTime.Now;
+                    TimeSpan maxWait = TimeSpan.FromMinutes(5.0);
                     do
                     {
-                        if (DateTime.Now - now2 > t2)
+                        if (DateTime.Now - waitStart > maxWait)
                         {
-                            flag2 = true;
+                            navisworksRunning = true;
                             break;
                         }
-                        flag2 = false;
+                        navisworksRunning = false;
                         Task.Delay(1000).Wait();
                     }
                     while (IsNavisworksRunning());
                 }
-                if (!flag2 && ConfirmPluginAutoUpdate(PluginType.Naviswork))
+                if (!navisworksRunning && ConfirmPluginAutoUpdate(PluginType.Naviswork))
                 {
                     Task.Delay(4000).Wait();
                     Process.Start(pathName);
@@ -177,26 +177,26 @@ namespace AutoUpdatePlugin
                 {
                     return;
                 }
-                bool flag3 = IsAutoCADRunning();
-                if (flag3)
+                bool autoCADRunning = IsAutoCADRunning();
+                if (autoCADRunning)
                 {
-                    DateTime now3 = DateTime.Now;
-                    TimeSpan t3 = TimeSpan.FromMinutes(5.0);
+                    DateTime waitStart = DateTime.Now;
+                    TimeSpan maxWait = TimeSpan.FromMinutes(5.0);
                     do
                     {
-                        flag3 = IsAutoCADRunning();
-                        if (flag3)
+                        autoCADRunning = IsAutoCADRunning();
+                        if (autoCADRunning)
                         {
                             Task.Delay(1000).Wait();
-                            if (DateTime.Now - now3 > t3)
+                            if (DateTime.Now - waitStart > maxWait)
                             {
                                 break;
                             }
                         }
                     }
-                    while (flag3);
+                    while (autoCADRunning);
                 }
-                if (!flag3 && ConfirmPluginAutoUpdate(PluginType.AutoCAD))
+                if (!autoCADRunning && ConfirmPluginAutoUpdate(PluginType.AutoCAD))
                 {
                     Task.Delay(4000).Wait();
                     Process.Start(pathName);
