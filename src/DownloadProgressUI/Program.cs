@@ -92,25 +92,25 @@ namespace AutoUpdatePlugin
         public bool ConfirmPluginAutoUpdate(PluginType pluginType)
         {
             bool result = false;
-            frmMessageBox frmMessageBox = new frmMessageBox();
+            frmMessageBox messageBox = new frmMessageBox();
 
             switch (pluginType)
             {
                 case PluginType.Naviswork:
-                    frmMessageBox.setHeaderText("Setup - Seldedex Navisworks Plugin");
-                    frmMessageBox.setLabelText("Are you sure you want to update Seldedex Navisworks Plugin and all of its components?");
+                    messageBox.setHeaderText("Setup - Seldedex Navisworks Plugin");
+                    messageBox.setLabelText("Are you sure you want to update Seldedex Navisworks Plugin and all of its components?");
                     break;
                 case PluginType.Revit:
-                    frmMessageBox.setHeaderText("Setup - Seldedex Revit Plugin");
-                    frmMessageBox.setLabelText("Are you sure you want to update Seldedex Revit Plugin and all of its components?");
+                    messageBox.setHeaderText("Setup - Seldedex Revit Plugin");
+                    messageBox.setLabelText("Are you sure you want to update Seldedex Revit Plugin and all of its components?");
                     break;
                 case PluginType.AutoCAD:
-                    frmMessageBox.setHeaderText("Setup - Seldedex AutoCAD Plugin");
-                    frmMessageBox.setLabelText("Are you sure you want to update Seldedex AutoCAD Plugin and all of its components?");
+                    messageBox.setHeaderText("Setup - Seldedex AutoCAD Plugin");
+                    messageBox.setLabelText("Are you sure you want to update Seldedex AutoCAD Plugin and all of its components?");
                     break;
             }
-            frmMessageBox.Activate();
-            if (frmMessageBox.ShowDialog() == DialogResult.Yes)
+            messageBox.Activate();
+            if (messageBox.ShowDialog() == DialogResult.Yes)
             {
                 result = true;
             }
