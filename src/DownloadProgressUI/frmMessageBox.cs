@@ -10,8 +10,8 @@ namespace AutoUpdatePlugin
         private IContainer components;
         private FlowLayoutPanel flowPanel;
         private Button btnClose;
-        private Label label1;
-        private Button button1;
+        private Label lblMessage;
+        private Button btnYes;
 
         public frmMessageBox()
         {
@@ -23,7 +23,7 @@ namespace AutoUpdatePlugin
             Close();
         }
 
-        private void Button1_Click(object sender, EventArgs e)
+        private void btnYes_Click(object sender, EventArgs e)
         {
             Close();
         }
@@ -40,18 +40,18 @@ namespace AutoUpdatePlugin
         private void InitializeComponent()
         {
             ComponentResourceManager resources = new ComponentResourceManager(typeof(frmMessageBox));
-            label1 = new Label();
+            lblMessage = new Label();
             btnClose = new Button();
             flowPanel = new FlowLayoutPanel();
-            button1 = new Button();
+            btnYes = new Button();
             flowPanel.SuspendLayout();
             SuspendLayout();
-            label1.AutoSize = true;
-            label1.Location = new Point(3, 0);
-            label1.Name = "label1";
-            label1.Size = new Size(38, 17);
-            label1.TabIndex = 0;
-            label1.Text = "label";
+            lblMessage.AutoSize = true;
+            lblMessage.Location = new Point(3, 0);
+            lblMessage.Name = "lblMessage";
+            lblMessage.Size = new Size(38, 17);
+            lblMessage.TabIndex = 0;
+            lblMessage.Text = "label";
             btnClose.AccessibleRole = AccessibleRole.PushButton;
             btnClose.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             btnClose.CausesValidation = false;
@@ -66,24 +66,24 @@ namespace AutoUpdatePlugin
             btnClose.Click += btnClose_Click;
             flowPanel.AutoSize = true;
             flowPanel.AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            flowPanel.Controls.Add(label1);
+            flowPanel.Controls.Add(lblMessage);
             flowPanel.Location = new Point(12, 40);
             flowPanel.Name = "flowPanel";
             flowPanel.Size = new Size(44, 17);
             flowPanel.TabIndex = 0;
-            button1.AccessibleRole = AccessibleRole.PushButton;
-            button1.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            button1.DialogResult = DialogResult.Yes;
-            button1.FlatStyle = FlatStyle.Popup;
-            button1.Location = new Point(118, 141);
-            button1.MaximumSize = new Size(105, 30);
-            button1.MinimumSize = new Size(105, 30);
-            button1.Name = "button1";
-            button1.Size = new Size(105, 30);
-            button1.TabIndex = 0;
-            button1.Text = "Yes";
-            button1.UseVisualStyleBackColor = true;
-            button1.Click += Button1_Click;
+            btnYes.AccessibleRole = AccessibleRole.PushButton;
+            btnYes.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+            btnYes.DialogResult = DialogResult.Yes;
+            btnYes.FlatStyle = FlatStyle.Popup;
+            btnYes.Location = new Point(118, 141);
+            btnYes.MaximumSize = new Size(105, 30);
+            btnYes.MinimumSize = new Size(105, 30);
+            btnYes.Name = "btnYes";
+            btnYes.Size = new Size(105, 30);
+            btnYes.TabIndex = 0;
+            btnYes.Text = "Yes";
+            btnYes.UseVisualStyleBackColor = true;
+            btnYes.Click += btnYes_Click;
             AccessibleRole = AccessibleRole.Dialog;
             AutoScaleDimensions = new SizeF(8f, 16f);
             AutoScaleMode = AutoScaleMode.Font;
@@ -91,7 +91,7 @@ namespace AutoUpdatePlugin
             AutoValidate = AutoValidate.Disable;
             BackColor = SystemColors.Control;
             ClientSize = new Size(372, 183);
-            Controls.Add(button1);
+            Controls.Add(btnYes);
             Controls.Add(btnClose);
             Controls.Add(flowPanel);
             ForeColor = Color.Black;
@@ -111,7 +111,7 @@ namespace AutoUpdatePlugin
 
         public void setLabelText(string text)
         {
-            label1.Text = text;
+            lblMessage.Text = text;
         }
 
         public void setHeaderText(string text)

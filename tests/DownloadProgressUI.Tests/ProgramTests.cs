@@ -66,7 +66,7 @@ public class ProgramTests : IDisposable
     }
 
     [Theory]
-    [InlineData("button1", true)]
+    [InlineData("btnYes", true)]
     [InlineData("btnClose", false)]
     public void AsksBeforeStartingTheSetup(string answer, bool started)
     {
@@ -74,7 +74,7 @@ public class ProgramTests : IDisposable
         Form dialog = RunInstallerAnswering(setup, answer, () => { });
 
         Assert.Equal("Setup - Seldedex AutoCAD Plugin", dialog.Text);
-        Assert.Equal("Are you sure you want to update Seldedex AutoCAD Plugin and all of its components?", dialog.Controls.Find("label1", true)[0].Text);
+        Assert.Equal("Are you sure you want to update Seldedex AutoCAD Plugin and all of its components?", dialog.Controls.Find("lblMessage", true)[0].Text);
         Assert.Equal(started, SpinWait.SpinUntil(() => File.Exists(setup + ".ran"), 3000));
     }
 
